@@ -1,0 +1,48 @@
+using ColossalFramework;
+using ColossalFramework.Math;
+using ColossalFramework.Importers;
+using ColossalFramework.Plugins;
+using ColossalFramework.IO;
+namespace SuperBigTransport
+{
+    /// <summary>
+    /// Replaces the stock bus AI so each arriving bus has its rider slots checked against
+    /// Mod.unit_number units.
+    /// </summary>
+    class BigBusAI : BusAI, IAIReplacement<BusAI>
+    {
+        // From IAIReplacement.
+        public void CopyFrom(BusAI ai)
+        {
+            m_passengerCapacity = 80;
+            m_ticketPrice = ai.m_ticketPrice;
+            m_info = ai.m_info;
+        }
+
+        public override bool ArriveAtDestination(ushort vehicleID, ref Vehicle vehicleData)
+        {
+            CitizenManager instance = Singleton<CitizenManager>.instance;
+            uint unit = vehicleData.m_citizenUnits;
+            CitizenUnit cu = instance.m_units.m_buffer[(int)unit];
+            // Counts the units in the vehicle's chain, starting at one for the head unit.
+            int num = 1;
+
+            while (cu.m_nextUnit != 0)
+            {
+                ++num;
+                cu = instance.m_units.m_buffer[(int)cu.m_nextUnit];
+            }
+
+            if (num != Mod.unit_number)
+            {
+                // A new chain sized for 80 riders is created, and the old chain is left
+                // unreleased.
+                uint units = 0u;
+                Randomizer randomizer = new Randomizer();
+                instance.CreateUnits(out units, ref randomizer, 0, vehicleID, 0, 0, 0, 80, 0);
+                vehicleData.m_citizenUnits = units;
+            }
+            return base.ArriveAtDestination(vehicleID, ref vehicleData);
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using ColossalFramework;
+using ColossalFramework.Math;
+using ColossalFramework.Importers;
+using ColossalFramework.Plugins;
+using ColossalFramework.IO;
+namespace SuperBigTransport
+{
+    class BigPassengerTrainAI : PassengerTrainAI, IAIReplacement<PassengerTrainAI>
+    {
+        // From IAIReplacement.
+        public void CopyFrom(PassengerTrainAI ai)
+        {
+            m_passengerCapacity = 80;
+            m_ticketPrice = ai.m_ticketPrice;
+            m_info = ai.m_info;
+            m_arriveEffect = ai.m_arriveEffect;
+            m_transportInfo = ai.m_transportInfo;
+        }
+        private CitizenManager citizenManager = Singleton<CitizenManager>.instance;
+        public override bool ArriveAtDestination(ushort vehicleID, ref Vehicle vehicleData)
+        {
+            uint unit = vehicleData.m_citizenUnits;
+            CitizenUnit cu = citizenManager.m_units.m_buffer[(int)unit];
+            int num = 1;
+            while (cu.m_nextUnit != 0u)
+            {
+                num += 1;
+                cu = citizenManager.m_units.m_buffer[(int)cu.m_nextUnit];
+            }
+            uint units = 0u;
+            
+            // A chain that is too short is not grown. Another chain is created with 30 seats plus
+            // 5 per missing unit per car, counting 6 cars for metro and 8 for trains.
+            if (num < Mod.unit_number)
+            {
+                int num2;
+                Randomizer randomizer = new Randomizer();
+                
+                if(vehicleData.m_transferType == (byte)TransferManager.TransferReason.MetroTrain)
+                {
+                    // With 10 units counted, the metro branch gives (16-10)*5*6+30 = 210.
+                    num2 = (Mod.unit_number - num) * 5 * 6 + 30;
+                }
+                else
+                {
+                    num2 = (Mod.unit_number - num) * 5 * 8 + 30;
+                }
+                citizenManager.CreateUnits(out units, ref randomizer, 0, vehicleData.GetFirstVehicle(vehicleID), 0, 0, 0, num2, 0);
+                
+
+                vehicleData.m_citizenUnits = units;
+            }
+            else if(num > Mod.unit_number)
+            {
+                int num2;
+                Randomizer randomizer2 = new Randomizer();
+
+                if (vehicleData.m_transferType == (byte)TransferManager.TransferReason.MetroTrain)
+                {
+                    // Only the head unit is released, and the rest of the chain stays attached to
+                    // the vehicle.
+                    units = citizenManager.m_units.m_buffer[unit].m_nextUnit;
+                    citizenManager.ReleaseUnits(unit);
+                    vehicleData.m_citizenUnits = units;
+                    // 330 is 5*6*(16-5)
+                    num2 = 330;
+                }
+                else
+                {
+                    units = citizenManager.m_units.m_buffer[unit].m_nextUnit;
+                    citizenManager.ReleaseUnits(unit);
+                    vehicleData.m_citizenUnits = units;
+                    // 430 is 5*8*(16-6)+30
+                    num2 = 430;
+                }
+                // The new units are owned by the first car of the train, not by this carriage.
+                citizenManager.CreateUnits(out units, ref randomizer2, 0, vehicleData.GetFirstVehicle(vehicleID), 0, 0, 0, num2, 0);
+
+                vehicleData.m_citizenUnits = units;
+            }
+            
+            return base.ArriveAtDestination(vehicleID, ref vehicleData);
+            
+        }
+        
+    }
+}
