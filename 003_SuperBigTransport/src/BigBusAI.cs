@@ -1,8 +1,6 @@
 using ColossalFramework;
 using ColossalFramework.Math;
-using ColossalFramework.Importers;
 using ColossalFramework.Plugins;
-using ColossalFramework.IO;
 namespace SuperBigTransport
 {
     /// <summary>

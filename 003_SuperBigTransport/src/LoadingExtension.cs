@@ -2,8 +2,6 @@ using ICities;
 using UnityEngine;
 using System;
 using ColossalFramework;
-using ColossalFramework.Globalization;
-using ColossalFramework.IO;
 using ColossalFramework.Math;
 using ColossalFramework.Plugins;
 namespace SuperBigTransport

@@ -1,6 +1,5 @@
 using ICities;
 using UnityEngine;
-using ColossalFramework.Globalization;
 namespace SuperBigTransport
 {
     public class Mod : IUserMod
