@@ -58,10 +58,15 @@ public class CitizenManager : Singleton<CitizenManager>
         return true;
     }
 
-    /// <summary>Frees the unit given.</summary>
+    /// <summary>Frees the chain that starts at the unit given, as CreateUnits built it.</summary>
     public void ReleaseUnits(uint unit)
     {
-        m_units.ReleaseItem(unit);
+        while (unit != 0)
+        {
+            uint next = m_units.m_buffer[unit].m_nextUnit;
+            m_units.ReleaseItem(unit);
+            unit = next;
+        }
     }
 }
 

@@ -44,6 +44,14 @@ public class SuperBigTransportTests
         return length;
     }
 
+    // Units owned by the vehicle anywhere in the pool: an old chain left unreleased still counts.
+    private static int Owned(ushort vehicle)
+    {
+        int owned = 0;
+        foreach (CitizenUnit unit in Citizens.m_units.m_buffer) if (unit.m_vehicle == vehicle) owned++;
+        return owned;
+    }
+
     [Fact]
     public void LevelLoadGivesBusesAndTrainsTheBigAIs()
     {
@@ -89,6 +97,7 @@ public class SuperBigTransportTests
         ai.ArriveAtDestination(bus, ref vehicles[bus]);
         Assert.Equal(16, Length(vehicles[bus].m_citizenUnits));
         Assert.Equal(bus, Citizens.m_units.m_buffer[vehicles[bus].m_citizenUnits].m_vehicle);
+        Assert.Equal(16, Owned(bus));
 
         ushort fullBus = NewVehicle(16);
         uint chain = vehicles[fullBus].m_citizenUnits;
@@ -124,6 +133,7 @@ public class SuperBigTransportTests
             Assert.Equal(c.seats / 5, Length(units));
             Assert.Equal(c.units == 16 ? car : firstCar, Citizens.m_units.m_buffer[units].m_vehicle);
             if (c.units == 16) Assert.Equal(chain, units);
+            Assert.Equal(c.units == 16 ? 16 : 0, Owned(car));
         }
     }
 }

@@ -115,11 +115,11 @@ internal sealed class FontSettingsPanel
         // The size is matched as text, so the saved number must be spelled exactly as one of the
         // BaseSizes strings.
         sizeDropDown.selectedValue = FontSelector.ModInfo.ModConf.BaseSize.ToString();
-        sizeDropDown.eventSelectedIndexChanged += new PropertyChangedEventHandler<int>(OnSizeChanged);
         if (sizeDropDown.selectedValue == string.Empty)
         {
             sizeDropDown.selectedValue = StringDecoder.GetString(1832277602);
         }
+        sizeDropDown.eventSelectedIndexChanged += new PropertyChangedEventHandler<int>(OnSizeChanged);
 
         AttachScrollbar(fontDropDown);
         AttachScrollbar(sizeDropDown);

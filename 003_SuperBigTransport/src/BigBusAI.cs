@@ -33,8 +33,8 @@ namespace SuperBigTransport
 
             if (num != Mod.unit_number)
             {
-                // A new chain sized for 80 riders is created, and the old chain is left
-                // unreleased.
+                // The old chain is released and a new chain sized for 80 riders is created.
+                instance.ReleaseUnits(unit);
                 uint units = 0u;
                 Randomizer randomizer = new Randomizer();
                 instance.CreateUnits(out units, ref randomizer, 0, vehicleID, 0, 0, 0, 80, 0);

@@ -27,8 +27,8 @@ namespace SuperBigTransport
             }
             uint units = 0u;
             
-            // A chain that is too short is not grown. Another chain is created with 30 seats plus
-            // 5 per missing unit per car, counting 6 cars for metro and 8 for trains.
+            // A chain that is too short is not grown. It is released and another chain is created
+            // with 30 seats plus 5 per missing unit per car, counting 6 cars for metro and 8 for trains.
             if (num < Mod.unit_number)
             {
                 int num2;
@@ -43,6 +43,7 @@ namespace SuperBigTransport
                 {
                     num2 = (Mod.unit_number - num) * 5 * 8 + 30;
                 }
+                citizenManager.ReleaseUnits(unit);
                 citizenManager.CreateUnits(out units, ref randomizer, 0, vehicleData.GetFirstVehicle(vehicleID), 0, 0, 0, num2, 0);
                 
 
@@ -55,8 +56,7 @@ namespace SuperBigTransport
 
                 if (vehicleData.m_transferType == (byte)TransferManager.TransferReason.MetroTrain)
                 {
-                    // Only the head unit is released, and the rest of the chain stays attached to
-                    // the vehicle.
+                    // The chain is released from its head unit before the new one is created.
                     units = citizenManager.m_units.m_buffer[unit].m_nextUnit;
                     citizenManager.ReleaseUnits(unit);
                     vehicleData.m_citizenUnits = units;
