@@ -19,25 +19,25 @@ namespace SuperBigTransport
 
         public override bool ArriveAtDestination(ushort vehicleID, ref Vehicle vehicleData)
         {
-            CitizenManager instance = Singleton<CitizenManager>.instance;
+            CitizenManager citizenManager = Singleton<CitizenManager>.instance;
             uint unit = vehicleData.m_citizenUnits;
-            CitizenUnit cu = instance.m_units.m_buffer[(int)unit];
+            CitizenUnit cu = citizenManager.m_units.m_buffer[unit];
             // Counts the units in the vehicle's chain, starting at one for the head unit.
-            int num = 1;
+            int unitCount = 1;
 
             while (cu.m_nextUnit != 0)
             {
-                ++num;
-                cu = instance.m_units.m_buffer[(int)cu.m_nextUnit];
+                ++unitCount;
+                cu = citizenManager.m_units.m_buffer[cu.m_nextUnit];
             }
 
-            if (num != Mod.unit_number)
+            if (unitCount != Mod.unit_number)
             {
                 // The old chain is released and a new chain sized for 80 riders is created.
-                instance.ReleaseUnits(unit);
+                citizenManager.ReleaseUnits(unit);
                 uint units = 0u;
                 Randomizer randomizer = new Randomizer();
-                instance.CreateUnits(out units, ref randomizer, 0, vehicleID, 0, 0, 0, 80, 0);
+                citizenManager.CreateUnits(out units, ref randomizer, 0, vehicleID, 0, 0, 0, 80, 0);
                 vehicleData.m_citizenUnits = units;
             }
             return base.ArriveAtDestination(vehicleID, ref vehicleData);

@@ -18,41 +18,41 @@ namespace SuperBigTransport
         public override bool ArriveAtDestination(ushort vehicleID, ref Vehicle vehicleData)
         {
             uint unit = vehicleData.m_citizenUnits;
-            CitizenUnit cu = citizenManager.m_units.m_buffer[(int)unit];
-            int num = 1;
+            CitizenUnit cu = citizenManager.m_units.m_buffer[unit];
+            int unitCount = 1;
             while (cu.m_nextUnit != 0u)
             {
-                num += 1;
-                cu = citizenManager.m_units.m_buffer[(int)cu.m_nextUnit];
+                unitCount += 1;
+                cu = citizenManager.m_units.m_buffer[cu.m_nextUnit];
             }
             uint units = 0u;
             
             // A chain that is too short is not grown. It is released and another chain is created
             // with 30 seats plus 5 per missing unit per car, counting 6 cars for metro and 8 for trains.
-            if (num < Mod.unit_number)
+            if (unitCount < Mod.unit_number)
             {
-                int num2;
+                int seats;
                 Randomizer randomizer = new Randomizer();
                 
                 if(vehicleData.m_transferType == (byte)TransferManager.TransferReason.MetroTrain)
                 {
                     // With 10 units counted, the metro branch gives (16-10)*5*6+30 = 210.
-                    num2 = (Mod.unit_number - num) * 5 * 6 + 30;
+                    seats = (Mod.unit_number - unitCount) * 5 * 6 + 30;
                 }
                 else
                 {
-                    num2 = (Mod.unit_number - num) * 5 * 8 + 30;
+                    seats = (Mod.unit_number - unitCount) * 5 * 8 + 30;
                 }
                 citizenManager.ReleaseUnits(unit);
-                citizenManager.CreateUnits(out units, ref randomizer, 0, vehicleData.GetFirstVehicle(vehicleID), 0, 0, 0, num2, 0);
+                citizenManager.CreateUnits(out units, ref randomizer, 0, vehicleData.GetFirstVehicle(vehicleID), 0, 0, 0, seats, 0);
                 
 
                 vehicleData.m_citizenUnits = units;
             }
-            else if(num > Mod.unit_number)
+            else if(unitCount > Mod.unit_number)
             {
-                int num2;
-                Randomizer randomizer2 = new Randomizer();
+                int seats;
+                Randomizer randomizer = new Randomizer();
 
                 if (vehicleData.m_transferType == (byte)TransferManager.TransferReason.MetroTrain)
                 {
@@ -61,7 +61,7 @@ namespace SuperBigTransport
                     citizenManager.ReleaseUnits(unit);
                     vehicleData.m_citizenUnits = units;
                     // 330 is 5*6*(16-5)
-                    num2 = 330;
+                    seats = 330;
                 }
                 else
                 {
@@ -69,10 +69,10 @@ namespace SuperBigTransport
                     citizenManager.ReleaseUnits(unit);
                     vehicleData.m_citizenUnits = units;
                     // 430 is 5*8*(16-6)+30
-                    num2 = 430;
+                    seats = 430;
                 }
                 // The new units are owned by the first car of the train, not by this carriage.
-                citizenManager.CreateUnits(out units, ref randomizer2, 0, vehicleData.GetFirstVehicle(vehicleID), 0, 0, 0, num2, 0);
+                citizenManager.CreateUnits(out units, ref randomizer, 0, vehicleData.GetFirstVehicle(vehicleID), 0, 0, 0, seats, 0);
 
                 vehicleData.m_citizenUnits = units;
             }
