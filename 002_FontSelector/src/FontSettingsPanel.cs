@@ -13,21 +13,15 @@ namespace FontSelector
 {
     public class LoadingExt : LoadingExtensionBase
     {
-        // Methods
-        public LoadingExt()
-        {
-        }
-
         /// <summary>
         /// Runs after every map load. The panel is only built when a UIView exists, so nothing is
         /// created before the UI is up.
         /// </summary>
         public override void OnLevelLoaded(LoadMode mode)
         {
-            UIView uIView;
             base.OnLevelLoaded(mode);
-            uIView = UnityEngine.Object.FindObjectOfType<UIView>();
-            if (uIView == null)
+            UIView view = UnityEngine.Object.FindObjectOfType<UIView>();
+            if (view == null)
             {
                 return;
             }
@@ -109,7 +103,7 @@ internal sealed class FontSettingsPanel
         }
         // The handler is attached only after the initial value is set, so filling the list does
         // not save or re-apply anything.
-        fontDropDown.eventSelectedIndexChanged += new PropertyChangedEventHandler<int>(OnFontChanged);
+        fontDropDown.eventSelectedIndexChanged += OnFontChanged;
 
         sizeDropDown.items = FontSelector.ModInfo.BaseSizes;
         // The size is matched as text, so the saved number must be spelled exactly as one of the
@@ -119,7 +113,7 @@ internal sealed class FontSettingsPanel
         {
             sizeDropDown.selectedValue = StringDecoder.GetString(1832277602);
         }
-        sizeDropDown.eventSelectedIndexChanged += new PropertyChangedEventHandler<int>(OnSizeChanged);
+        sizeDropDown.eventSelectedIndexChanged += OnSizeChanged;
 
         AttachScrollbar(fontDropDown);
         AttachScrollbar(sizeDropDown);
@@ -191,7 +185,7 @@ internal sealed class FontSettingsPanel
         track.width = 15f;
         // The track spans the whole popup list (300 by default), so the thumb scales with the list
         // length.
-        track.height = (float)dropDown.listHeight;
+        track.height = dropDown.listHeight;
         thumb.spriteName = StringDecoder.GetString(1832277002);
 
         // With autoHide on, the bar appears only when the items overflow the list height.
